@@ -208,6 +208,7 @@ namespace ConsoleApp1
                     Environment.Exit(0);
                 }
                 string[] wems = Directory.GetFiles("./wems/");
+                Array.Sort(wems, StringComparer.OrdinalIgnoreCase);
                 // One file per RIFF entry; the extra list entry is the HIRC boundary.
                 if (wems.Length != originalWems.Count - 1)
                 {
@@ -233,7 +234,7 @@ namespace ConsoleApp1
                         replacementIteration += 1;
                     }
 
-                    // The i-th file as returned by GetFiles replaces the i-th clip.
+                    // The i-th file in name order replaces the i-th clip.
                     byte[] newBytes = File.ReadAllBytes(wems[i]);
                     long nextWemStart;
                     // The last entry has no boundary after it, so its slot runs to the end of the
