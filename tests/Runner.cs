@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 
-// Runs a built program as its own process, as a user does, from a fresh temporary folder.
+// Runs a built program as its own process, as a user does.
 static class Runner
 {
     // Copies the program's built files into a new temporary folder and returns that folder.
