@@ -300,7 +300,8 @@ namespace ConsoleApp1
                 }
                 else
                 {
-                    currentIndex = 0;
+                    // The byte that broke a partial match may start a new one.
+                    currentIndex = currentByte == sequence[0] ? 1 : 0;
                 }
             }
             return -1;
