@@ -80,7 +80,10 @@ class Program
                 Console.WriteLine("No " + Path.GetFileName(defaultCatalog) + " file found");
                 Console.WriteLine("Grab it from MKT Toolbox discord server, #datamining channel! https://discord.example/invite");
                 Console.WriteLine("(ideally the same date of catalog as when you made your mod)");
-                Console.ReadKey(true);
+                if (isWaiting)
+                {
+                    Console.ReadKey(true);
+                }
                 Environment.Exit(0);
             }
         }
@@ -168,17 +171,20 @@ class Program
             foreach (string line in dragFile)
             {
                 string[] newLine = line.Split(new[] { ',' });
+                // A blank line or one with fewer than four comma fields has no new name; skip it.
+                if (newLine.Length < 4)
+                {
+                    continue;
+                }
                 string[] oldLoc = newLine[0].Split(new[] { '/' });
                 string oldLocS = oldLoc[oldLoc.Length - 1];
-                // Assumes at least four comma fields; a shorter line throws IndexOutOfRange and,
-                // with no catch here, ends the program.
                 oldLoc = newLine[3].Split(new[] { '/' });
                 string newLocS = oldLoc[oldLoc.Length - 1];
                 toFile[i] = oldLocS + "|" + newLocS;
                 Console.WriteLine(toFile[i]);
                 i++;
             }
-            File.WriteAllLines(outFile, toFile);
+            File.WriteAllLines(outFile, toFile.Take(i));
             Console.WriteLine("finished");
         }
         if (isWaiting)
