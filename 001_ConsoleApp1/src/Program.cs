@@ -24,14 +24,12 @@ namespace ConsoleApp1
             using (StreamReader sr = new StreamReader(stream))
             {
                 string line;
-                int lineCount = 1;
 
                 Console.WriteLine("\n\n\n");
 
                 while ((line = sr.ReadLine()) != null)
                 {
                     Console.WriteLine("\u001b[30m..................................................\u001b[34m" + line);
-                    lineCount += 1;
                 }
 
             }
@@ -54,16 +52,16 @@ namespace ConsoleApp1
 
             string file = null;
 
-            bool startFail = false;
+            bool validArgument = false;
             if (args.Length > 0)
             {
                 if (File.Exists(args[0]) && !ContainsIllegalCharacters(args[0])) //If valid
                 {
                     // Set when args[0] is an existing path with no invalid path characters.
-                    startFail = true;
+                    validArgument = true;
                 }
             }
-            if (startFail) //If program ran from cmd with variable. MUST be valid.
+            if (validArgument) //If program ran from cmd with variable. MUST be valid.
             {
                 file = args[0];
             }
@@ -141,7 +139,7 @@ namespace ConsoleApp1
             File.Copy(file, outFile); //Create copy
 
             byte[] wemHeader = new byte[] { (byte)'R', (byte)'I', (byte)'F', (byte)'F' }; //All wems start with RIFF
-            byte[] loadOrder = new byte[] { (byte)'H', (byte)'I', (byte)'R', (byte)'C' };
+            byte[] hircHeader = new byte[] { (byte)'H', (byte)'I', (byte)'R', (byte)'C' };
 
             using (FileStream filestream = new FileStream(outFile, FileMode.Open, FileAccess.ReadWrite))
             {
@@ -151,22 +149,22 @@ namespace ConsoleApp1
                 long search = -1;
                 // This read leaves the stream past the HIRC marker, hence the rewind before
                 // scanning for clips.
-                long lookFor = FindByteSequence(filestream, loadOrder, -1);
+                long hircOffset = FindByteSequence(filestream, hircHeader, -1);
                 filestream.Seek(0, SeekOrigin.Begin);
-                int replacementIndex = -1;
+                int hircIndex = -1;
                 do
                 {
                     search = FindByteSequence(filestream, wemHeader, search);
-                    if (replacementIndex == -1)
+                    if (hircIndex == -1)
                     {
                         // The HIRC offset is slotted into the list in ascending order as an extra
                         // boundary, so the clip just before it ends at HIRC. Example: RIFF at 10
                         // and 50, HIRC at 80, RIFF at 120 gives [10, 50, 80, 120] and
-                        // replacementIndex 2.
-                        if (search > lookFor)
+                        // hircIndex 2.
+                        if (search > hircOffset)
                         {
-                            replacementIndex = originalWems.Count;
-                            originalWems.Add(lookFor);
+                            hircIndex = originalWems.Count;
+                            originalWems.Add(hircOffset);
                         }
                     }
                     if (search >= 0) //If found
@@ -181,10 +179,10 @@ namespace ConsoleApp1
                 while (search >= 0);
                 filestream.Seek(0, SeekOrigin.Begin);
                 // No RIFF came after HIRC, so HIRC closes the list and bounds the last clip.
-                if (replacementIndex < 0)
+                if (hircIndex < 0)
                 {
-                    replacementIndex = originalWems.Count;
-                    originalWems.Add(lookFor);
+                    hircIndex = originalWems.Count;
+                    originalWems.Add(hircOffset);
                 }
 
 
@@ -229,7 +227,7 @@ namespace ConsoleApp1
                 {
                     // Step over the HIRC entry; it is a boundary, not a clip, so no file from
                     // 'wems' goes there.
-                    if (i == replacementIndex)
+                    if (i == hircIndex)
                     {
                         replacementIteration += 1;
                     }
@@ -283,7 +281,6 @@ namespace ConsoleApp1
         {
             var currentIndex = 0;
             long offset = startOffset;
-            long fIndex = 0;
 
             int currentByte;
             while ((currentByte = stream.ReadByte()) >= 0)
@@ -294,8 +291,7 @@ namespace ConsoleApp1
                     currentIndex += 1;
                     if (currentIndex == sequence.Length)
                     {
-                        fIndex = offset - sequence.Length + 1;
-                        return fIndex;
+                        return offset - sequence.Length + 1;
                     }
                 }
                 else
@@ -311,7 +307,7 @@ namespace ConsoleApp1
 
         {
 
-            char[] illegalChars = System.IO.Path.GetInvalidPathChars();
+            char[] illegalChars = Path.GetInvalidPathChars();
 
             return !(userInput.IndexOfAny(illegalChars) == -1);
 
