@@ -33,7 +33,6 @@ class Program
             using (StreamReader reader = new StreamReader(stream))
             {
                 string line;
-                int loc = 1;
                 Console.WriteLine("\n\n\n");
                 while ((line = reader.ReadLine()) != null)
                 {
@@ -41,7 +40,6 @@ class Program
                     // blue; the ANSI codes only render on a console with virtual terminal
                     // processing enabled.
                     Console.WriteLine("\x1b[30m..................................................\x1b[34m" + line);
-                    loc++;
                 }
             }
         }
@@ -94,13 +92,13 @@ class Program
 
             // Encoding.Unicode is UTF-16 little-endian, so "Hi" prints as 48-00-69-00, the
             // two-byte form strings.txt expects.
-            var fileNameBytes = Encoding.Unicode.GetBytes(result);
-            Console.WriteLine(BitConverter.ToString(fileNameBytes, 0, fileNameBytes.Length));
+            var textBytes = Encoding.Unicode.GetBytes(result);
+            Console.WriteLine(BitConverter.ToString(textBytes));
 
             Console.WriteLine("\nCopy that into your strings.txt! (Formatted as oldbytes > newbytes)\nPress any key to exit.");
             Console.ReadKey(true);
             Environment.Exit(0);
-        } else if (!File.Exists(dragURI) && !Directory.Exists((dragURI)))
+        } else if (!File.Exists(dragURI) && !Directory.Exists(dragURI))
         {
             Console.WriteLine("No " + Path.GetFileName(dragURI) + " file found");
             if (isWaiting)
@@ -178,8 +176,8 @@ class Program
                 }
                 string[] oldLoc = newLine[0].Split(new[] { '/' });
                 string oldLocS = oldLoc[oldLoc.Length - 1];
-                oldLoc = newLine[3].Split(new[] { '/' });
-                string newLocS = oldLoc[oldLoc.Length - 1];
+                string[] newLoc = newLine[3].Split(new[] { '/' });
+                string newLocS = newLoc[newLoc.Length - 1];
                 toFile[i] = oldLocS + "|" + newLocS;
                 Console.WriteLine(toFile[i]);
                 i++;
